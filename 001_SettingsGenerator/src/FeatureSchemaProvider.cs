@@ -1,0 +1,63 @@
+using Settings.Client.Management;
+
+namespace Settings.Generator;
+
+/// <summary>
+/// Provides feature schemas from the server via gRPC.
+/// </summary>
+public class FeatureSchemaProvider : IFeatureSchemaProvider
+{
+    /// <summary>
+    /// Returns an empty array when the call fails, the server reports no features, or any exception
+    /// is thrown, so callers cannot tell an error from an empty environment.
+    /// </summary>
+    public async Task<FeatureSchemaInfo[]> GetAllAsync(string environment, string serverUrl, string[]? featureFilter = null)
+    {
+        try
+        {
+            using var client = new SettingsManagementClient(serverUrl, null);
+
+            var response = await client.GetFeaturesAsync(environment);
+
+            if (!response.IsSuccess || response.Features.Count == 0)
+            {
+                return Array.Empty<FeatureSchemaInfo>();
+            }
+
+            // Metadata keeps the numeric version while Version holds its string form, which
+            // RecordGenerator parses back with int.Parse.
+            var schemas = response.Features.Select(schema => new FeatureSchemaInfo
+            {
+                FeatureNamespace = schema.FeatureNamespace,
+                FeatureName = schema.FeatureName,
+                Version = schema.Version.ToString(),
+                SchemaJson = schema.SchemaJson,
+                Metadata = new Dictionary<string, object>
+                {
+                    ["environment"] = schema.Environment,
+                    ["registeredAt"] = schema.RegisteredAt,
+                    ["schemaVersion"] = schema.Version,
+                    ["allowedScopeKeys"] = schema.AllowedScopeKeys,
+                    ["tags"] = schema.Tags,
+                    ["owner"] = schema.Owner ?? string.Empty,
+                    ["description"] = schema.Description ?? string.Empty
+                }
+            }).ToList();
+
+            // Filter by feature names if specified
+            if (featureFilter is { Length: > 0 })
+            {
+                // The filter matches FeatureName exactly and is case-sensitive; names absent from
+                // the server are silently ignored.
+                schemas = schemas.Where(s => featureFilter.Contains(s.FeatureName)).ToList();
+            }
+
+            return schemas.ToArray();
+        }
+        catch (Exception)
+        {
+            // Return empty array on error
+            return Array.Empty<FeatureSchemaInfo>();
+        }
+    }
+}

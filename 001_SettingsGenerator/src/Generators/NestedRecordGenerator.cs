@@ -1,0 +1,101 @@
+using Settings.Generator.Formatting;
+using Settings.Generator.TypeMapping;
+using Settings.Generator.Utils;
+using System.Text;
+using System.Text.Json;
+
+namespace Settings.Generator.Generators;
+
+/// <summary>
+/// Generates nested record classes for object-type properties.
+/// </summary>
+public class NestedRecordGenerator : INestedRecordGenerator
+{
+    private readonly ITypeMapper _typeMapper;
+    private readonly IDefaultValueFormatter _defaultValueFormatter;
+
+    public NestedRecordGenerator(ITypeMapper typeMapper, IDefaultValueFormatter defaultValueFormatter)
+    {
+        _typeMapper = typeMapper;
+        _defaultValueFormatter = defaultValueFormatter;
+    }
+
+    /// <inheritdoc />
+    public string Generate(string className, JsonElement properties, JsonElement schemaRoot)
+    {
+        var sb = new StringBuilder();
+        sb.AppendLine($"public record {className}");
+        sb.AppendLine("{");
+
+        var propertySigs = new List<string>();
+        foreach (var prop in properties.EnumerateObject())
+        {
+            var propName = NamingHelper.ToPascalCase(prop.Name);
+            // Fresh lists and an empty prefix are passed, so nested classes found inside a nested
+            // record are not collected by the caller.
+            var (csharpType, isNullableType) = _typeMapper.GetCSharpType(prop.Value, propName, new List<string>(), new List<string>(), "");
+            // Required status is read from the root schema's "required" array, not the nested
+            // object's own.
+            var isRequired = IsRequired(prop.Name, schemaRoot);
+            var hasDefault = prop.Value.TryGetProperty("default", out var defaultElement);
+
+            var sb2 = new StringBuilder();
+            if (prop.Value.TryGetProperty("description", out var description) &&
+                description.ValueKind == JsonValueKind.String)
+            {
+                sb2.AppendLine("    /// <summary>");
+                sb2.AppendLine($"    /// {description.GetString()}");
+                sb2.AppendLine("    /// </summary>");
+            }
+
+            sb2.AppendLine($"    [JsonPropertyName(\"{prop.Name}\")]");
+            sb2.Append("    public ");
+            // Check if property is required: must be in 'required' array, non-nullable and have no default value
+            var isRequiredForCode = isRequired && !isNullableType && !hasDefault;
+            if (isRequiredForCode)
+            {
+                sb2.Append("required ");
+            }
+
+            sb2.Append($"{csharpType} {propName} {{ get; init; }}");
+
+            if (hasDefault)
+            {
+                // Enum type name is null here, so defaults are formatted from the mapped C# type
+                // only.
+                var defaultValue = _defaultValueFormatter.Format(defaultElement, csharpType, null);
+                // When the formatter returns null the property is emitted with no initializer.
+                if (defaultValue != null)
+                {
+                    sb2.Append($" = {defaultValue};");
+                }
+            }
+            else if (isNullableType)
+            {
+                sb2.Append(" = null;");
+            }
+
+            propertySigs.Add(sb2.ToString());
+        }
+
+        sb.AppendLine(string.Join(Environment.NewLine + Environment.NewLine, propertySigs));
+        sb.AppendLine("}");
+
+        return sb.ToString();
+    }
+
+    /// <summary>
+    /// Checks if a property is required based on the schema's required array.
+    /// </summary>
+    private bool IsRequired(string propertyName, JsonElement schemaRoot)
+    {
+        if (schemaRoot.TryGetProperty("required", out var requiredArray) &&
+            requiredArray.ValueKind == JsonValueKind.Array)
+        {
+            // GetString throws if an entry in "required" is not a string or null.
+            return requiredArray.EnumerateArray().Any(r => r.GetString() == propertyName);
+        }
+
+        return false;
+    }
+}

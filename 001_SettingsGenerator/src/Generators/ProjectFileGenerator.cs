@@ -1,0 +1,38 @@
+using System.IO;
+
+namespace Settings.Generator.Generators;
+
+/// <summary>
+/// Writes the package project file for the generated library; the generatedFiles argument is not
+/// used.
+/// </summary>
+public class ProjectFileGenerator : IProjectFileGenerator
+{
+    public async Task CreateAsync(string outputDir, string packageName, GenerationOptions options, List<string> generatedFiles)
+    {
+        // Option values go into XML without escaping, so "&" or "<" in author or description makes
+        // the file invalid.
+        var csproj = $@"<Project Sdk=""Microsoft.NET.Sdk"">
+  <PropertyGroup>
+    <TargetFramework>netstandard2.1</TargetFramework>
+    <PackageId>{packageName}</PackageId>
+    <Version>{options.PackageVersion}</Version>
+    <Authors>{options.Author}</Authors>
+    <Description>{options.Description}</Description>
+    <GeneratePackageOnBuild>{options.CreateNuGetPackage.ToString().ToLower()}</GeneratePackageOnBuild>
+    <ImplicitUsings>enable</ImplicitUsings>
+    <Nullable>enable</Nullable>
+    <ManagePackageVersionsCentrally>false</ManagePackageVersionsCentrally>
+  </PropertyGroup>
+
+  <ItemGroup>
+    <PackageReference Include=""Settings.Client.Abstractions"" Version=""1.0.*"" />
+    <PackageReference Include=""Settings.Client"" Version=""1.0.*"" />
+    <PackageReference Include=""Settings.Client.SourceGenerator"" Version=""1.0.*"" OutputItemType=""Analyzer"" ReferenceOutputAssembly=""false"" />
+  </ItemGroup>
+</Project>";
+        var csprojPath = Path.Combine(outputDir, packageName + ".csproj");
+        // An existing project file with the same name is overwritten.
+        await File.WriteAllTextAsync(csprojPath, csproj);
+    }
+}
