@@ -6,6 +6,11 @@ namespace Settings.Generator;
 public class FeatureSchemaInfo
 {
     /// <summary>
+    /// Feature namespace.
+    /// </summary>
+    public string FeatureNamespace { get; set; } = string.Empty;
+
+    /// <summary>
     /// Feature name.
     /// </summary>
     public string FeatureName { get; set; } = string.Empty;

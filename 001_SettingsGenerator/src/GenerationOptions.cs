@@ -19,4 +19,8 @@ public class GenerationOptions
     /// is built.
     /// </summary>
     public bool CreateNuGetPackage { get; set; } = true;
+    /// <summary>
+    /// Version of the Settings.Client.* package references; null keeps "1.0.*".
+    /// </summary>
+    public string? BasePackagesVersion { get; set; }
 }

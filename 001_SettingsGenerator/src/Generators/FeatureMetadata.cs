@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Settings.Client.Management.FeatureSchemas;
 using Settings.Server.Grpc.Management.Contracts;
 using System.Text.Json;
 

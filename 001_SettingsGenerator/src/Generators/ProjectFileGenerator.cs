@@ -12,6 +12,7 @@ public class ProjectFileGenerator : IProjectFileGenerator
     {
         // Option values go into XML without escaping, so "&" or "<" in author or description makes
         // the file invalid.
+        var basePackagesVersion = options.BasePackagesVersion ?? "1.0.*";
         var csproj = $@"<Project Sdk=""Microsoft.NET.Sdk"">
   <PropertyGroup>
     <TargetFramework>netstandard2.1</TargetFramework>
@@ -26,9 +27,9 @@ public class ProjectFileGenerator : IProjectFileGenerator
   </PropertyGroup>
 
   <ItemGroup>
-    <PackageReference Include=""Settings.Client.Abstractions"" Version=""1.0.*"" />
-    <PackageReference Include=""Settings.Client"" Version=""1.0.*"" />
-    <PackageReference Include=""Settings.Client.SourceGenerator"" Version=""1.0.*"" OutputItemType=""Analyzer"" ReferenceOutputAssembly=""false"" />
+    <PackageReference Include=""Settings.Client.Abstractions"" Version=""{basePackagesVersion}"" />
+    <PackageReference Include=""Settings.Client"" Version=""{basePackagesVersion}"" />
+    <PackageReference Include=""Settings.Client.SourceGenerator"" Version=""{basePackagesVersion}"" OutputItemType=""Analyzer"" ReferenceOutputAssembly=""false"" />
   </ItemGroup>
 </Project>";
         var csprojPath = Path.Combine(outputDir, packageName + ".csproj");

@@ -7,7 +7,7 @@ namespace Settings.Generator.Utils;
 /// </summary>
 public static class NamingHelper
 {
-    public static string ToPascalCase(string input)
+    public static string ToPascalCase(this string input)
     {
         if (string.IsNullOrWhiteSpace(input))
         {

@@ -1,3 +1,4 @@
+using Settings.CLI.Converters;
 using Settings.Client.Management;
 using Settings.Server.Grpc.Management.Contracts.Models;
 using System.CommandLine;
@@ -161,7 +162,10 @@ public static class DeployCommands
     private static async Task<FeatureMetadataDto?> LoadMetadata(FileInfo metadataFile)
     {
         var json = await File.ReadAllTextAsync(metadataFile.FullName);
-        return JsonSerializer.Deserialize<FeatureMetadataDto>(json);
+        return JsonSerializer.Deserialize<FeatureMetadataDto>(json, new JsonSerializerOptions
+        {
+            PropertyNameCaseInsensitive = true
+        });
     }
 
     private static async Task<SchemaValidationResult> LoadAndValidateSchema(FileInfo schemaFile)
@@ -216,7 +220,10 @@ public static class DeployCommands
             var content = await File.ReadAllTextAsync(migrationFile.FullName);
             // A file holding the JSON literal null yields null and is marked failed. Malformed
             // JSON throws instead and ends the command through the outer catch with exit code 1.
-            var migration = JsonSerializer.Deserialize<MigrationDto>(content);
+            var migration = JsonSerializer.Deserialize<MigrationDto>(content, new JsonSerializerOptions
+            {
+                Converters = { new DefaultValueDtoJsonConverter() }
+            });
 
             if (migration is not null)
             {

@@ -96,6 +96,8 @@ public static class FeaturesCommands
             // as JSON null rather than failing to infer a type from a bare null.
             var metadata = new
             {
+                @namespace = featureName,
+                scopeConfig = new { scopes = new[] { new { key = "global" } } },
                 environmentOverrides = new
                 {
                     rules = new[]
@@ -105,7 +107,7 @@ public static class FeaturesCommands
                     fallback = (string?)null
                 },
                 tags = new[] { "new-feature" },
-                author = "your-team@company.example",
+                owner = "your-team@company.example",
                 description = description
             };
 

@@ -21,8 +21,7 @@ public static class GenerateCommands
             aliases: ["--package-name", "-n"],
             description: "Name of the generated package") { IsRequired = true };
 
-        // Each value after --tags becomes one array element; a single "a,b" argument stays one
-        // element here unless PackageGeneratorService splits it.
+        // Each value after --tags becomes one array element; GeneratePackage splits each on commas.
         var tagsOption = new Option<string[]>(
             aliases: ["--tags", "-t"],
             description: "Filter schemas by tags (comma-separated)");
@@ -112,6 +111,7 @@ public static class GenerateCommands
     {
         try
         {
+            tags = tags?.SelectMany(tag => tag.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)).ToArray()!;
             Console.WriteLine($"📦 Generating package: {packageName}");
             Console.WriteLine($"Environment: {environment}");
             Console.WriteLine($"🔗 Server: {server}");
@@ -136,7 +136,7 @@ public static class GenerateCommands
                 Namespace = $"{packageName}.Generated",
             };
 
-            var result = await packageGenerator.GeneratePackageAsync(environment, server, options, tags: tags, matchAll: matchAll);
+            var result = await packageGenerator.GeneratePackageAsync(environment, server, options, tags: tags, matchAllTags: matchAll);
 
             if (result.IsSuccess)
             {
@@ -248,7 +248,7 @@ public static class GenerateCommands
                     BasePackagesVersion = basePackagesVersion
                 };
 
-                var result = await packageGenerator.GeneratePackageAsync(environment, server, options, tags: package.Tags.ToArray(), matchAll: package.MatchAll);
+                var result = await packageGenerator.GeneratePackageAsync(environment, server, options, tags: package.Tags.ToArray(), matchAllTags: package.MatchAll);
 
                 if (result.IsSuccess)
                 {

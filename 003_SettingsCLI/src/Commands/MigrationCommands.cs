@@ -1,5 +1,6 @@
 using System.CommandLine;
 using System.Text.Json;
+using Settings.CLI.Converters;
 using Settings.Client.Management;
 using Settings.Server.Grpc.Management.Contracts.Models;
 
@@ -145,7 +146,8 @@ public static class MigrationCommands
 
             var migrationJson = JsonSerializer.Serialize(response.Migration, new JsonSerializerOptions
             {
-                WriteIndented = true
+                WriteIndented = true,
+                Converters = { new DefaultValueDtoJsonConverter() }
             });
             await File.WriteAllTextAsync(migrationFilePath, migrationJson);
 
@@ -197,9 +199,12 @@ public static class MigrationCommands
                 try
                 {
                     var json = await File.ReadAllTextAsync(migrationFile.FullName);
-                    // No options are given, so property names must match MigrationDto exactly;
-                    // files saved by generate use the same DTO names.
-                    var migration = JsonSerializer.Deserialize<MigrationDto>(json);
+                    // Property names must match MigrationDto exactly; files saved by generate use
+                    // the same DTO names.
+                    var migration = JsonSerializer.Deserialize<MigrationDto>(json, new JsonSerializerOptions
+                    {
+                        Converters = { new DefaultValueDtoJsonConverter() }
+                    });
 
                     // A file holding only JSON null deserializes to null and is skipped silently.
                     if (migration != null)
