@@ -21,6 +21,7 @@ public class GeneratorTests
                 {"type":"object","properties":{"mode":{"type":"string","enum":["air","sea"],"default":"sea"}}}
                 """)
         };
+        schemas[0].Metadata["allowedScopeKeys"] = new List<string> { "global", "tenant" };
 
         var result = await new SchemaGenerator().GenerateProjectAsync(schemas,
             new GenerationOptions { PackageName = "Acme.Settings", Namespace = "Acme", OutputDirectory = output });
@@ -42,5 +43,9 @@ public class GeneratorTests
         Assert.Contains("public enum ShippingMode\n{\n    Air,\n    Sea\n}",
             File.ReadAllText(Path.Combine(result.ProjectPath!, "Enums/ShippingMode.cs")).ReplaceLineEndings("\n"));
         Assert.True(File.Exists(Path.Combine(result.ProjectPath!, "Acme.Settings.csproj")));
+        // The lookup methods of a non-global scope return the model records, so they import the Models namespace.
+        var extensions = File.ReadAllText(Path.Combine(result.ProjectPath!, "SettingsClientExtensions.cs"));
+        Assert.Contains("using Acme.Models;", extensions);
+        Assert.Contains("public static async Task<BillingSettings?> GetBillingSettingsByTenantAsync(", extensions);
     }
 }

@@ -14,6 +14,7 @@ public class ExtensionMethodsGenerator : IExtensionMethodsGenerator
         var sb = new StringBuilder();
         
         sb.AppendLine("using Settings.Client.Abstractions;");
+        sb.AppendLine($"using {namespaceName}.Models;");
         sb.AppendLine();
         sb.AppendLine($"namespace {namespaceName};");
         sb.AppendLine();
