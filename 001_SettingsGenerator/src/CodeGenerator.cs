@@ -188,8 +188,9 @@ public class CodeGenerator : ICodeGenerator
         }
 
         var nestedClasses = new List<string>();
-        // Used to decide whether this record's file needs the Enums using directive.
-        var enumsBefore = generatedEnums.Count;
+        // Set by any enum property, new or shared with an earlier feature, to decide whether this
+        // record's file needs the Enums using directive.
+        var hasEnums = false;
         var featureNamePascal = NamingHelper.ToPascalCase(currentFeatureName);
         var featureClassPrefix = NamingHelper.ToPascalCase(featureSchema.FeatureName);
         
@@ -199,13 +200,14 @@ public class CodeGenerator : ICodeGenerator
             if (prop.Value.TryGetProperty("enum", out var enumArray) && enumArray.ValueKind == JsonValueKind.Array)
             {
                 var enumValues = enumArray.EnumerateArray()
-                    .Select(e => e.GetString())
+                    .Select(e => e.ValueKind == JsonValueKind.String ? e.GetString() : null)
                     .Where(e => !string.IsNullOrEmpty(e))
                     .Select(e => e!)
                     .ToList();
 
                 if (enumValues.Count > 0)
                 {
+                    hasEnums = true;
                     var propertyName = NamingHelper.ToPascalCase(prop.Name);
                     var baseEnumName = propertyName;
 
@@ -239,17 +241,13 @@ public class CodeGenerator : ICodeGenerator
             }
         }
 
-        // Only enums added while processing this schema count; a record that merely reuses an
-        // earlier feature's enum does not get the using here.
-        var hasNewEnums = generatedEnums.Count > enumsBefore;
-
         var sb = new StringBuilder();
         
         sb.AppendLine("using System.Text.Json.Serialization;");
         sb.AppendLine("using Settings.Client.Abstractions;");
         sb.AppendLine();
         
-        if (hasNewEnums)
+        if (hasEnums)
         {
             // Assumes namespaceName ends in ".Models", as passed by GenerateProjectAsync.
             sb.AppendLine($"using {namespaceName.Replace(".Models", ".Enums")};");

@@ -26,8 +26,8 @@ public class FeatureSchemaDownloader : IFeatureSchemaDownloader
             // Get all features from the server
             var response = await client.GetFeaturesAsync(environment);
 
-            // A failed call and an empty feature list are both returned as an empty array,
-            // indistinguishable to the caller.
+            // A failure the server reports and an empty feature list are both returned as an
+            // empty array, indistinguishable to the caller; a call that throws is thrown on.
             if (!response.IsSuccess || response.Features.Count == 0)
             {
                 return [];
@@ -63,9 +63,9 @@ public class FeatureSchemaDownloader : IFeatureSchemaDownloader
 
             return downloadedSchemas.ToArray();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            return [];
+            throw new InvalidOperationException($"Failed to download feature schemas from {serverUrl}: {ex.Message}", ex);
         }
     }
 }

@@ -8,8 +8,8 @@ namespace Settings.Generator;
 public class FeatureSchemaProvider : IFeatureSchemaProvider
 {
     /// <summary>
-    /// Returns an empty array when the call fails, the server reports no features, or any exception
-    /// is thrown, so callers cannot tell an error from an empty environment.
+    /// Returns an empty array when the server reports a failure or no features; an exception while
+    /// fetching or mapping is thrown on with its cause.
     /// </summary>
     public async Task<FeatureSchemaInfo[]> GetAllAsync(string environment, string serverUrl, string[]? featureFilter = null)
     {
@@ -54,10 +54,9 @@ public class FeatureSchemaProvider : IFeatureSchemaProvider
 
             return schemas.ToArray();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Return empty array on error
-            return Array.Empty<FeatureSchemaInfo>();
+            throw new InvalidOperationException($"Failed to get feature schemas from {serverUrl}: {ex.Message}", ex);
         }
     }
 }

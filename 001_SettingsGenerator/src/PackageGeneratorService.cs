@@ -39,8 +39,8 @@ public class PackageGeneratorService
             {
                 // Get all schemas (filtering by tags will be applied later if specified)
                 schemas = await _schemaDownloader.DownloadSchemasAsync(environment, serverUrl, null);
-                // The downloader also returns an empty array on server errors or exceptions, so
-                // this message covers those cases as well as a truly empty environment.
+                // The downloader also returns an empty array on a failure the server reports, so
+                // this message covers that case as well as a truly empty environment.
                 if (schemas.Length == 0)
                 {
                     return new GenerationResult

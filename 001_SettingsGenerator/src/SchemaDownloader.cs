@@ -62,8 +62,9 @@ public class SchemaDownloader : ISchemaDownloader
     }
 
     /// <summary>
-    /// Always returns an array and never null: it is empty on failure, on an empty environment, or
-    /// when nothing matches the filter.
+    /// Always returns an array and never null: it is empty when the server reports a failure, on an
+    /// empty environment, or when nothing matches the filter; an exception is thrown on with its
+    /// cause.
     /// </summary>
     public async Task<SchemaInfo[]> DownloadSchemasAsync(string environment, string serverUrl, string[]? featureFilter = null)
     {
@@ -74,8 +75,8 @@ public class SchemaDownloader : ISchemaDownloader
             // Get all features from the environment
             var response = await client.GetFeaturesAsync(environment);
 
-            // A server failure and an environment with no features look the same to the caller,
-            // because both return an empty array.
+            // A failure the server reports and an environment with no features look the same to
+            // the caller, because both return an empty array.
             if (!response.IsSuccess || response.Features.Count == 0)
             {
                 return Array.Empty<SchemaInfo>();
@@ -109,11 +110,9 @@ public class SchemaDownloader : ISchemaDownloader
 
             return schemas.ToArray();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Any exception is swallowed here, so the caller cannot tell a network fault from an
-            // environment with no schemas.
-            return Array.Empty<SchemaInfo>();
+            throw new InvalidOperationException($"Failed to download schemas from {serverUrl}: {ex.Message}", ex);
         }
     }
 }

@@ -71,9 +71,8 @@ public class SchemaGenerator : ISchemaGenerator
             // Generate models for each feature schema
             foreach (var schema in schemas)
             {
-                // The JsonDocument is never disposed, so its pooled buffers are held until
-                // collection rather than returned after each schema.
-                var schemaJson = JsonDocument.Parse(schema.SchemaJson);
+                // Disposed at the end of each iteration, which returns its pooled buffers.
+                using var schemaJson = JsonDocument.Parse(schema.SchemaJson);
                 var schemaRoot = schemaJson.RootElement;
                 
                 // Track nested classes created for this feature
@@ -190,9 +189,9 @@ public class SchemaGenerator : ISchemaGenerator
 
         // Nested record definitions generated for object properties
         var nestedClasses = new List<string>();
-        // The count before this pass is compared afterwards to decide whether this file needs the
-        // Enums using.
-        var enumCountBefore = generatedEnums.Count;
+        // Set by any enum property, new or shared with an earlier feature, to decide whether this
+        // file needs the Enums using.
+        var hasEnums = false;
 
         // First pass: collect all enums that will be generated for this feature
         // This ensures nested classes can find their enums even if properties are processed out of order
@@ -207,13 +206,14 @@ public class SchemaGenerator : ISchemaGenerator
                 // Null, non-string and empty members are dropped; an enum left with no values is
                 // treated as an ordinary type.
                 var enumValues = enumElement.EnumerateArray()
-                    .Select(e => e.GetString())
+                    .Select(e => e.ValueKind == JsonValueKind.String ? e.GetString() : null)
                     .Where(e => !string.IsNullOrEmpty(e))
                     .Select(e => e!)
                     .ToList();
 
                 if (enumValues.Count > 0)
                 {
+                    hasEnums = true;
                     // Determine enum type name (will be generated in GenerateProperty)
                     var enumTypeName = NamingHelper.ToPascalCase(prop.Name);
                     var resolvedEnumTypeName = enumTypeName;
@@ -225,8 +225,7 @@ public class SchemaGenerator : ISchemaGenerator
                         // a different order counts as a different enum.
                         if (generatedEnums[enumTypeName].values.SequenceEqual(enumValues))
                         {
-                            // A shared enum registered by an earlier feature adds no new entry, so
-                            // hasEnums stays false for this file.
+                            // A shared enum registered by an earlier feature adds no new entry.
                             continue; // Skip, already generated
                         }
                         // Conflict - will be resolved in GenerateProperty
@@ -243,9 +242,6 @@ public class SchemaGenerator : ISchemaGenerator
                 }
             }
         }
-
-        // Check if we registered any new enums for this feature
-        var hasEnums = generatedEnums.Count > enumCountBefore;
 
         var sb = new StringBuilder();
         
@@ -326,7 +322,7 @@ public class SchemaGenerator : ISchemaGenerator
             enumElement.ValueKind == JsonValueKind.Array)
         {
             var enumValues = enumElement.EnumerateArray()
-                .Select(e => e.GetString())
+                .Select(e => e.ValueKind == JsonValueKind.String ? e.GetString() : null)
                 .Where(e => !string.IsNullOrEmpty(e))
                 .Select(e => e!)
                 .ToList();
@@ -525,7 +521,7 @@ public class SchemaGenerator : ISchemaGenerator
                 "int32" => "int",
                 "int64" => "long",
                 "int16" => "short",
-                "int8" => "byte",
+                "int8" => "sbyte",
                 "byte" => "byte",
                 _ => "int"
             };
@@ -565,7 +561,7 @@ public class SchemaGenerator : ISchemaGenerator
             var nestedClassName = featureClassPrefix + propertyName + "Object";
             // The nested record name combines feature, property and "Object", e.g. feature "cache"
             // property "limits" gives CacheLimitsObject.
-            var nestedClassCode = GenerateNestedRecord(nestedClassName, propertiesElement, propertySchema);
+            var nestedClassCode = GenerateNestedRecord(nestedClassName, propertiesElement, propertySchema, nestedClasses, nestedClassNames, featureClassPrefix);
             nestedClasses.Add(nestedClassCode);
             nestedClassNames.Add(nestedClassName);
             return nestedClassName;
@@ -592,7 +588,7 @@ public class SchemaGenerator : ISchemaGenerator
         return "List<object>";
     }
 
-    private string GenerateNestedRecord(string className, JsonElement properties, JsonElement schemaRoot)
+    private string GenerateNestedRecord(string className, JsonElement properties, JsonElement schemaRoot, List<string> nestedClasses, List<string> nestedClassNames, string featureClassPrefix)
     {
         var sb = new StringBuilder();
         sb.AppendLine($"public record {className}");
@@ -603,9 +599,8 @@ public class SchemaGenerator : ISchemaGenerator
         foreach (var prop in properties.EnumerateObject())
         {
             var propName = NamingHelper.ToPascalCase(prop.Name);
-            // Nested levels get throwaway lists and no prefix, so objects nested more than one
-            // level deep are typed but their records are never emitted or registered.
-            var (csharpType, isNullable) = GetCSharpType(prop.Value, propName, new List<string>(), new List<string>());
+            // Deeper levels add their records to the same lists, with the same feature prefix.
+            var (csharpType, isNullable) = GetCSharpType(prop.Value, propName, nestedClasses, nestedClassNames, featureClassPrefix);
             
             // Handle required, default, and nullable
             // Properties with defaults should not be required
@@ -715,7 +710,7 @@ public class SchemaGenerator : ISchemaGenerator
     {
         var stringValue = ToCSharpStringLiteral(defaultValue.GetString());
         
-        return typeName switch
+        return typeName.TrimEnd('?') switch
         {
             "DateTimeOffset" => $"DateTimeOffset.Parse({stringValue})",
             "DateTime" => $"DateTime.Parse({stringValue})",
@@ -799,7 +794,13 @@ public class SchemaGenerator : ISchemaGenerator
                             !typeName.Contains("string") && 
                             !typeName.Contains("int") && 
                             !typeName.Contains("double") && 
-                            !typeName.Contains("bool");
+                            !typeName.Contains("bool") &&
+                            !typeName.Contains("object") &&
+                            !typeName.Contains("Guid") &&
+                            !typeName.Contains("Date") &&
+                            !typeName.Contains("Time");
+            // Strips "List<" and ">", e.g. List<Mode> gives Mode.
+            var innerType = typeName.StartsWith("List<") ? typeName.Substring(5, typeName.Length - 6) : typeName;
             
             foreach (var item in defaultValue.EnumerateArray())
             {
@@ -807,15 +808,13 @@ public class SchemaGenerator : ISchemaGenerator
                 {
                     if (isEnumList)
                     {
-                        // Strips "List<" and ">", e.g. List<Mode> gives Mode.
-                        var innerType = typeName.Substring(5, typeName.Length - 6);
                         var enumValue = item.GetString();
                         var constantName = NamingHelper.ToPascalCase(enumValue ?? "");
                         items.Add($"{innerType}.{constantName}");
                     }
                     else
                     {
-                        items.Add(ToCSharpStringLiteral(item.GetString()));
+                        items.Add(FormatStringDefault(item, innerType));
                     }
                 }
                 else if (item.ValueKind == JsonValueKind.Number)

@@ -68,4 +68,16 @@ public class CommandTests
         Assert.Equal(1, missingSchema.ExitCode);
         Assert.Contains("ERROR: schema.json not found", missingSchema.Output);
     }
+
+    [Fact]
+    public async Task SchemaDownloads_ReportTheCause_WhenTheServerIsDown()
+    {
+        var work = Tool.NewFolder();
+        const string down = "http://127.0.0.1:1";
+
+        var output = Tool.Run(work, "generate-package", "-e", "dev", "-n", "Acme.Settings", "--server", down).Output;
+
+        Assert.Contains($"Generation failed: Failed to download schemas from {down}:", output);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => new Settings.Generator.FeatureSchemaProvider().GetAllAsync("dev", down));
+    }
 }

@@ -29,9 +29,8 @@ public class MetadataGenerator : IMetadataGenerator
             sb.AppendLine($"            FeatureName = \"{feature.FeatureName}\",");
             sb.AppendLine($"            Version = {feature.Version},");
             sb.AppendLine($"            ClassName = \"{feature.ClassName}\",");
-            // An empty scope key list still emits one empty string entry, giving { "" } rather
-            // than an empty array.
-            sb.AppendLine($"            AllowedScopeKeys = new[] {{ \"{string.Join("\", \"", feature.AllowedScopeKeys)}\" }}");
+            // An empty scope key list gives an empty array.
+            sb.AppendLine($"            AllowedScopeKeys = {(feature.AllowedScopeKeys.Count == 0 ? "Array.Empty<string>()" : $"new[] {{ \"{string.Join("\", \"", feature.AllowedScopeKeys)}\" }}")}");
             sb.Append("        }");
             // No comma after the last entry. With no features, the array initializer is empty.
             if (i < features.Count - 1)

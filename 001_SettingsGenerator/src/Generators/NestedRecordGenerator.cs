@@ -28,12 +28,13 @@ public class NestedRecordGenerator : INestedRecordGenerator
         sb.AppendLine("{");
 
         var propertySigs = new List<string>();
+        var innerClasses = new List<string>();
         foreach (var prop in properties.EnumerateObject())
         {
             var propName = NamingHelper.ToPascalCase(prop.Name);
-            // Fresh lists and an empty prefix are passed, so nested classes found inside a nested
-            // record are not collected by the caller.
-            var (csharpType, isNullableType) = _typeMapper.GetCSharpType(prop.Value, propName, new List<string>(), new List<string>(), "");
+            // Records found inside a nested record are collected here, with an empty prefix, and
+            // emitted after it.
+            var (csharpType, isNullableType) = _typeMapper.GetCSharpType(prop.Value, propName, innerClasses, new List<string>(), "");
             // Required status is read from the root schema's "required" array, not the nested
             // object's own.
             var isRequired = IsRequired(prop.Name, schemaRoot);
@@ -44,7 +45,7 @@ public class NestedRecordGenerator : INestedRecordGenerator
                 description.ValueKind == JsonValueKind.String)
             {
                 sb2.AppendLine("    /// <summary>");
-                sb2.AppendLine($"    /// {description.GetString()}");
+                sb2.AppendLine($"    /// {description.GetString()!.ReplaceLineEndings(Environment.NewLine + "    /// ")}");
                 sb2.AppendLine("    /// </summary>");
             }
 
@@ -80,6 +81,11 @@ public class NestedRecordGenerator : INestedRecordGenerator
 
         sb.AppendLine(string.Join(Environment.NewLine + Environment.NewLine, propertySigs));
         sb.AppendLine("}");
+        foreach (var innerClass in innerClasses)
+        {
+            sb.AppendLine();
+            sb.Append(innerClass);
+        }
 
         return sb.ToString();
     }

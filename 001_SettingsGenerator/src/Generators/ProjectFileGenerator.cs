@@ -1,4 +1,5 @@
 using System.IO;
+using System.Security;
 
 namespace Settings.Generator.Generators;
 
@@ -10,16 +11,16 @@ public class ProjectFileGenerator : IProjectFileGenerator
 {
     public async Task CreateAsync(string outputDir, string packageName, GenerationOptions options, List<string> generatedFiles)
     {
-        // Option values go into XML without escaping, so "&" or "<" in author or description makes
-        // the file invalid.
+        // Author and description are escaped, so "&" or "<" in them keeps the file valid XML.
         var basePackagesVersion = options.BasePackagesVersion ?? "1.0.*";
         var csproj = $@"<Project Sdk=""Microsoft.NET.Sdk"">
   <PropertyGroup>
     <TargetFramework>netstandard2.1</TargetFramework>
+    <LangVersion>latest</LangVersion>
     <PackageId>{packageName}</PackageId>
     <Version>{options.PackageVersion}</Version>
-    <Authors>{options.Author}</Authors>
-    <Description>{options.Description}</Description>
+    <Authors>{SecurityElement.Escape(options.Author)}</Authors>
+    <Description>{SecurityElement.Escape(options.Description)}</Description>
     <GeneratePackageOnBuild>{options.CreateNuGetPackage.ToString().ToLower()}</GeneratePackageOnBuild>
     <ImplicitUsings>enable</ImplicitUsings>
     <Nullable>enable</Nullable>

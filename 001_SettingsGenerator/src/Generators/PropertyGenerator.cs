@@ -38,10 +38,10 @@ public class PropertyGenerator : IPropertyGenerator
         // Check for explicit enum values
         if (propertySchema.TryGetProperty("enum", out var enumArray))
         {
-            // Unlike CodeGenerator's first pass, empty strings are kept; GetString throws on
-            // non-string enum entries.
+            // Unlike CodeGenerator's first pass, empty strings are kept; non-string enum entries
+            // are dropped.
             var enumValues = enumArray.EnumerateArray()
-                .Select(e => e.GetString())
+                .Select(e => e.ValueKind == JsonValueKind.String ? e.GetString() : null)
                 .Where(v => v != null)
                 .Select(v => v!)
                 .ToList();
@@ -84,7 +84,7 @@ public class PropertyGenerator : IPropertyGenerator
             description.ValueKind == JsonValueKind.String)
         {
             sb.AppendLine("    /// <summary>");
-            sb.AppendLine($"    /// {description.GetString()}");
+            sb.AppendLine($"    /// {description.GetString()!.ReplaceLineEndings(Environment.NewLine + "    /// ")}");
             sb.AppendLine("    /// </summary>");
         }
 

@@ -33,9 +33,9 @@ public class RecordGenerator : IRecordGenerator
         }
 
         var nestedDefinitions = new List<string>();
-        // The count taken here is compared after the pre-pass to decide whether this file needs
-        // the Enums using directive.
-        var enumCountBefore = generatedEnums.Count;
+        // Set by any top-level enum property, new or shared with an earlier feature, to decide
+        // whether this file needs the Enums using directive.
+        var hasEnums = false;
 
         // Determine the nested class context name (same as what property generators will use)
         var nestedClassNamePrefix = currentFeatureName.ToPascalCase();
@@ -53,7 +53,7 @@ public class RecordGenerator : IRecordGenerator
             }
 
             var values = enumElement.EnumerateArray()
-                .Select(e => e.GetString())
+                .Select(e => e.ValueKind == JsonValueKind.String ? e.GetString() : null)
                 .Where(e => !string.IsNullOrEmpty(e))
                 .Select(e => e!)
                 .ToList();
@@ -63,6 +63,7 @@ public class RecordGenerator : IRecordGenerator
                 continue;
             }
 
+            hasEnums = true;
             var baseEnumName = property.Name.ToPascalCase();
             var uniqueEnumName = baseEnumName;
 
@@ -87,8 +88,6 @@ public class RecordGenerator : IRecordGenerator
                 generatedEnums[uniqueEnumName] = (values, currentFeatureName);
             }
         }
-
-        var hasEnums = generatedEnums.Count > enumCountBefore;
 
         var sb = new StringBuilder();
         sb.AppendLine("using System.Text.Json.Serialization;");

@@ -92,7 +92,7 @@ public class ModelTypeMapper : IModelTypeMapper
                 "int32" => "int",
                 "int64" => "long",
                 "int16" => "short",
-                "int8" => "byte",
+                "int8" => "sbyte",
                 "byte" => "byte",
                 _ => "int"
             };
@@ -146,7 +146,7 @@ public class ModelTypeMapper : IModelTypeMapper
             // "FeatureRetryObject"; two properties with the same name under one prefix yield
             // duplicate record names.
             var nestedClassName = featureClassPrefix + propertyName + "Object";
-            var nestedClass = GenerateNestedRecord(nestedClassName, properties, propertySchema);
+            var nestedClass = GenerateNestedRecord(nestedClassName, properties, propertySchema, nestedClasses, nestedClassNames, featureClassPrefix);
             nestedClasses.Add(nestedClass);
             nestedClassNames.Add(nestedClassName);
             return nestedClassName;
@@ -171,7 +171,7 @@ public class ModelTypeMapper : IModelTypeMapper
         return "List<object>";
     }
 
-    private string GenerateNestedRecord(string className, JsonElement properties, JsonElement schemaRoot)
+    private string GenerateNestedRecord(string className, JsonElement properties, JsonElement schemaRoot, List<string> nestedClasses, List<string> nestedClassNames, string featureClassPrefix)
     {
         var sb = new StringBuilder();
         sb.AppendLine($"public record {className}");
@@ -181,9 +181,8 @@ public class ModelTypeMapper : IModelTypeMapper
         foreach (var prop in properties.EnumerateObject())
         {
             var name = NamingHelper.ToPascalCase(prop.Name);
-            // Nested properties get fresh lists and no prefix, so records found inside a nested
-            // record are dropped from the caller's output and named without the feature prefix.
-            var (type, isNullable) = GetCSharpType(prop.Value, name, new List<string>(), new List<string>());
+            // Records found inside a nested record go to the caller's lists, with the same prefix.
+            var (type, isNullable) = GetCSharpType(prop.Value, name, nestedClasses, nestedClassNames, featureClassPrefix);
             // Required-ness is read from the "required" array of the object that owns these
             // properties and matched against the raw JSON name, not the PascalCase one.
             var required = IsRequired(prop.Name, schemaRoot);
@@ -196,7 +195,7 @@ public class ModelTypeMapper : IModelTypeMapper
             if (prop.Value.TryGetProperty("description", out var descElement) && descElement.ValueKind == JsonValueKind.String)
             {
                 propLines.AppendLine($"    /// <summary>");
-                propLines.AppendLine($"    /// {descElement.GetString()}");
+                propLines.AppendLine($"    /// {descElement.GetString()!.ReplaceLineEndings(Environment.NewLine + "    /// ")}");
                 propLines.AppendLine($"    /// </summary>");
             }
 

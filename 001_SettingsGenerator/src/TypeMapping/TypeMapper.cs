@@ -95,11 +95,12 @@ public class TypeMapper : ITypeMapper
         if (propertySchema.TryGetProperty("format", out var formatElement))
         {
             var format = formatElement.GetString()?.ToLowerInvariant();
-            // Signed and unsigned 8-bit formats both map to "byte". Any other format falls back to
-            // "int".
+            // The signed 8-bit format maps to "sbyte", the unsigned ones to "byte". Any other
+            // format falls back to "int".
             return format switch
             {
-                "int8" or "byte" => "byte",
+                "int8" => "sbyte",
+                "byte" => "byte",
                 "int16" or "short" => "short",
                 "int32" or "int" => "int",
                 "long" or "int64" => "long",

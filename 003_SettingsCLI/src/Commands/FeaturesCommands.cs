@@ -135,6 +135,7 @@ public static class FeaturesCommands
         catch (Exception ex)
         {
             Console.WriteLine($"ERROR: Error initializing feature: {ex.Message}");
+            Environment.ExitCode = 1;
         }
     }
 }

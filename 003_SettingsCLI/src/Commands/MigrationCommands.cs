@@ -135,9 +135,9 @@ public static class MigrationCommands
             }
 
             var existingMigrations = migrationsDir.GetFiles("*.json").OrderBy(f => f.Name).ToList();
-            // The number counts existing JSON files, not the highest prefix, so after deleting 002
-            // of 001..003 the next file gets 003 again, with a different ID.
-            var nextNumber = existingMigrations.Count + 1;
+            // The number follows the highest existing prefix, so after deleting 002 of 001..003 the
+            // next file still gets 004.
+            var nextNumber = existingMigrations.Select(f => int.TryParse(f.Name.Split('_')[0], out var n) ? n : 0).DefaultIfEmpty().Max() + 1;
 
             // D3 pads to three digits, e.g. 7 becomes "007", which keeps name sorting in order up
             // to 999 migrations.

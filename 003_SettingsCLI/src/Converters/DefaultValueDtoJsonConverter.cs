@@ -33,9 +33,8 @@ public class DefaultValueDtoJsonConverter : JsonConverter<DefaultValueDto>
                     var propertyName = reader.GetString();
                     reader.Read(); // Move to the value
 
-                    // Unknown property names are passed over without reading further, so a nested
-                    // object or array value here would have its tokens scanned as if they were
-                    // members of this object.
+                    // The value of an unknown property is skipped whole, nested objects and arrays
+                    // included.
                     switch (propertyName)
                     {
                         case "StringValue":
@@ -53,6 +52,9 @@ public class DefaultValueDtoJsonConverter : JsonConverter<DefaultValueDto>
                             break;
                         case "DoubleValue":
                             result = result with { DoubleValue = reader.TokenType == JsonTokenType.Null ? null : reader.GetDouble() };
+                            break;
+                        default:
+                            reader.Skip();
                             break;
                     }
                 }
