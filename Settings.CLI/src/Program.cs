@@ -19,7 +19,7 @@ public static class Program
     {
         var root = new RootCommand("Settings toolchain: feature schemas, migrations, deployment and package generation")
         {
-            FeaturesCommands.CreateSchemaCommands(),
+            FeaturesCommands.CreateFeatureCommands(),
             MigrationCommands.CreateMigrationCommands(),
             DeployCommands.CreateDeployCommands(),
             GenerateCommands.CreateGeneratePackageCommand(),

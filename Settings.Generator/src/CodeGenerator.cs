@@ -70,9 +70,9 @@ public class CodeGenerator : ICodeGenerator
             var packageName = options.PackageName;
             // Output goes to OutputDirectory/PackageName/v{PackageVersion}, so version "1.2.0"
             // writes into ".../v1.2.0".
-            var tenantVersion = "v" + options.PackageVersion;
+            var versionFolder = "v" + options.PackageVersion;
 
-            var outputDir = Path.Combine(options.OutputDirectory, packageName, tenantVersion);
+            var outputDir = Path.Combine(options.OutputDirectory, packageName, versionFolder);
             Directory.CreateDirectory(outputDir);
 
             var modelsDir = Path.Combine(outputDir, "Models");

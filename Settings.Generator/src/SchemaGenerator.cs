@@ -81,11 +81,11 @@ public class SchemaGenerator : ISchemaGenerator
                 // generatedEnums is shared across all schemas, so an enum registered by an earlier
                 // feature decides whether a later one reuses its name or gets a prefixed one;
                 // schema order therefore affects the generated names.
-                var javaCode = GenerateRecord(schema, schemaRoot, $"{options.Namespace}.Models", generatedEnums, schema.FeatureName, nestedClassNames);
+                var recordCode = GenerateRecord(schema, schemaRoot, $"{options.Namespace}.Models", generatedEnums, schema.FeatureName, nestedClassNames);
                 var modelFileName = $"{NamingHelper.ToPascalCase(schema.FeatureName)}Settings.cs";
                 var modelPath = Path.Combine(modelsDir, modelFileName);
 
-                await File.WriteAllTextAsync(modelPath, javaCode);
+                await File.WriteAllTextAsync(modelPath, recordCode);
                 generatedFiles.Add($"Models/{modelFileName}");
                 
                 // Track the main settings class name
@@ -456,8 +456,8 @@ public class SchemaGenerator : ISchemaGenerator
                 return ("object?", true);
             }
 
-            var javaType = MapJsonTypeToCSharp(primaryType, propertySchema, propertyName, nestedClasses, nestedClassNames, featureClassPrefix);
-            return hasNull ? ($"{javaType}?", true) : (javaType, false);
+            var mappedType = MapJsonTypeToCSharp(primaryType, propertySchema, propertyName, nestedClasses, nestedClassNames, featureClassPrefix);
+            return hasNull ? ($"{mappedType}?", true) : (mappedType, false);
         }
 
         var typeString = typeElement.GetString();

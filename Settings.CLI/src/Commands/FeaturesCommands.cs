@@ -8,7 +8,7 @@ namespace Settings.CLI.Commands;
 /// </summary>
 public static class FeaturesCommands
 {
-    public static Command CreateSchemaCommands()
+    public static Command CreateFeatureCommands()
     {
         var command = new Command("feature", "Feature management commands");
 

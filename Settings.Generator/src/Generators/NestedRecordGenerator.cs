@@ -40,25 +40,25 @@ public class NestedRecordGenerator : INestedRecordGenerator
             var isRequired = IsRequired(prop.Name, schemaRoot);
             var hasDefault = prop.Value.TryGetProperty("default", out var defaultElement);
 
-            var sb2 = new StringBuilder();
+            var propSb = new StringBuilder();
             if (prop.Value.TryGetProperty("description", out var description) &&
                 description.ValueKind == JsonValueKind.String)
             {
-                sb2.AppendLine("    /// <summary>");
-                sb2.AppendLine($"    /// {description.GetString()!.ReplaceLineEndings(Environment.NewLine + "    /// ")}");
-                sb2.AppendLine("    /// </summary>");
+                propSb.AppendLine("    /// <summary>");
+                propSb.AppendLine($"    /// {description.GetString()!.ReplaceLineEndings(Environment.NewLine + "    /// ")}");
+                propSb.AppendLine("    /// </summary>");
             }
 
-            sb2.AppendLine($"    [JsonPropertyName(\"{prop.Name}\")]");
-            sb2.Append("    public ");
+            propSb.AppendLine($"    [JsonPropertyName(\"{prop.Name}\")]");
+            propSb.Append("    public ");
             // Check if property is required: must be in 'required' array, non-nullable and have no default value
             var isRequiredForCode = isRequired && !isNullableType && !hasDefault;
             if (isRequiredForCode)
             {
-                sb2.Append("required ");
+                propSb.Append("required ");
             }
 
-            sb2.Append($"{csharpType} {propName} {{ get; init; }}");
+            propSb.Append($"{csharpType} {propName} {{ get; init; }}");
 
             if (hasDefault)
             {
@@ -68,15 +68,15 @@ public class NestedRecordGenerator : INestedRecordGenerator
                 // When the formatter returns null the property is emitted with no initializer.
                 if (defaultValue != null)
                 {
-                    sb2.Append($" = {defaultValue};");
+                    propSb.Append($" = {defaultValue};");
                 }
             }
             else if (isNullableType)
             {
-                sb2.Append(" = null;");
+                propSb.Append(" = null;");
             }
 
-            propertySigs.Add(sb2.ToString());
+            propertySigs.Add(propSb.ToString());
         }
 
         sb.AppendLine(string.Join(Environment.NewLine + Environment.NewLine, propertySigs));

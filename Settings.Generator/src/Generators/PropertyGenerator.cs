@@ -31,7 +31,7 @@ public class PropertyGenerator : IPropertyGenerator
         List<string> nestedClassNames,
         string featureClassPrefix)
     {
-        var sig = NamingHelper.ToPascalCase(propertyName);
+        var propName = NamingHelper.ToPascalCase(propertyName);
 
         string? enumTypeName = null;
 
@@ -50,14 +50,14 @@ public class PropertyGenerator : IPropertyGenerator
             {
                 // The type reference is the unprefixed property name even when the prefixed key is
                 // what gets registered.
-                enumTypeName = sig ?? "";
+                enumTypeName = propName ?? "";
                 var prefixedEnumName = featurePrefix + enumTypeName;
                 // If the prefixed name already exists, the type still refers to the unprefixed
                 // name without registering anything.
                 if (!generatedEnums.ContainsKey(prefixedEnumName))
                 {
                     generatedEnums[prefixedEnumName] = (enumValues, featurePrefix);
-                    enumTypeName = sig; // Use clean name for type reference
+                    enumTypeName = propName; // Use clean name for type reference
                 }
             }
         }
@@ -73,7 +73,7 @@ public class PropertyGenerator : IPropertyGenerator
         }
         else
         {
-            (typeName, isNullableType) = _typeMapper.GetCSharpType(propertySchema, sig, nestedClasses, nestedClassNames, featureClassPrefix);
+            (typeName, isNullableType) = _typeMapper.GetCSharpType(propertySchema, propName, nestedClasses, nestedClassNames, featureClassPrefix);
         }
 
         var isRequired = IsRequired(propertyName, schemaRoot);
@@ -97,7 +97,7 @@ public class PropertyGenerator : IPropertyGenerator
             sb.Append("required ");
         }
 
-        sb.Append($"{typeName} {sig} {{ get; init; }}");
+        sb.Append($"{typeName} {propName} {{ get; init; }}");
 
         if (hasDefault)
         {
