@@ -476,7 +476,7 @@ public class SchemaGenerator : ISchemaGenerator
         List<string> nestedClassNames,
         string featureClassPrefix)
     {
-        var result = jsonType switch
+        return jsonType switch
         {
             "string" => MapStringType(propertySchema),
             "integer" => MapIntegerType(propertySchema),
@@ -486,8 +486,6 @@ public class SchemaGenerator : ISchemaGenerator
             "object" => GetObjectType(propertySchema, propertyName, nestedClasses, nestedClassNames, featureClassPrefix),
             _ => "object"
         };
-
-        return result;
     }
 
     private string MapStringType(JsonElement propertySchema)
@@ -495,7 +493,7 @@ public class SchemaGenerator : ISchemaGenerator
         if (propertySchema.TryGetProperty("format", out var formatElement))
         {
             var format = formatElement.GetString();
-            var result = format switch
+            return format switch
             {
                 "date-time" => "DateTimeOffset",
                 "date" => "DateOnly",
@@ -506,7 +504,6 @@ public class SchemaGenerator : ISchemaGenerator
                 "guid" => "Guid",
                 _ => "string"
             };
-            return result;
         }
         return "string";
     }
@@ -516,7 +513,7 @@ public class SchemaGenerator : ISchemaGenerator
         if (propertySchema.TryGetProperty("format", out var formatElement))
         {
             var format = formatElement.GetString();
-            var result = format switch
+            return format switch
             {
                 "int32" => "int",
                 "int64" => "long",
@@ -525,7 +522,6 @@ public class SchemaGenerator : ISchemaGenerator
                 "byte" => "byte",
                 _ => "int"
             };
-            return result;
         }
         return "int";
     }
@@ -535,14 +531,13 @@ public class SchemaGenerator : ISchemaGenerator
         if (propertySchema.TryGetProperty("format", out var formatElement))
         {
             var format = formatElement.GetString();
-            var result = format switch
+            return format switch
             {
                 "float" => "float",
                 "double" => "double",
                 "decimal" => "decimal",
                 _ => "double"
             };
-            return result;
         }
         return "double";
     }
@@ -691,7 +686,7 @@ public class SchemaGenerator : ISchemaGenerator
             return $"{enumTypeName}.{constantName}";
         }
 
-        var result = defaultValue.ValueKind switch
+        return defaultValue.ValueKind switch
         {
             JsonValueKind.String => FormatStringDefault(defaultValue, typeName),
             JsonValueKind.Number => FormatNumberDefault(defaultValue, typeName),
@@ -702,8 +697,6 @@ public class SchemaGenerator : ISchemaGenerator
             JsonValueKind.Object => "new()",
             _ => null
         };
-
-        return result;
     }
 
     private string FormatStringDefault(JsonElement defaultValue, string typeName)
@@ -769,7 +762,7 @@ public class SchemaGenerator : ISchemaGenerator
     /// </summary>
     private string FormatNumberDefault(JsonElement defaultValue, string typeName)
     {
-        var result = typeName switch
+        return typeName switch
         {
             "long" => $"{defaultValue.GetInt64()}L",
             "byte" => $"(byte){defaultValue.GetByte()}",
@@ -780,7 +773,6 @@ public class SchemaGenerator : ISchemaGenerator
             "decimal" => $"{defaultValue.GetDecimal().ToString(CultureInfo.InvariantCulture)}m",
             _ => defaultValue.ToString()
         };
-        return result;
     }
 
     private string FormatArrayDefault(JsonElement defaultValue, string typeName)

@@ -162,11 +162,10 @@ public class ModelTypeMapper : IModelTypeMapper
             // Array items are named after the array property, so an "Endpoints" array of objects
             // produces "EndpointsItemObject"; an empty name gives "ItemObject".
             var itemTypeName = string.IsNullOrEmpty(arrayPropertyName) ? "Item" : arrayPropertyName + "Item";
-            var itemTypeRaw = GetCSharpType(items, itemTypeName, nestedClasses, nestedClassNames, featureClassPrefix);
             // Item nullability is dropped: ["string","null"] items still appear as "string?" in
             // the type, but the flag is ignored.
-            var itemType = itemTypeRaw.CSharpType;
-            return $"List<{itemType}>"; 
+            var (itemType, _) = GetCSharpType(items, itemTypeName, nestedClasses, nestedClassNames, featureClassPrefix);
+            return $"List<{itemType}>";
         }
         return "List<object>";
     }
