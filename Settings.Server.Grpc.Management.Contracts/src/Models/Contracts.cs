@@ -1,126 +1,128 @@
+using ProtoBuf;
+
 namespace Settings.Server.Grpc.Management.Contracts.Models;
+
 /// <summary>
 /// Each ProtoMember number identifies its field on the wire, so keep existing numbers fixed and
 /// never reuse a removed one. Renaming a property does not affect the wire format.
 /// </summary>
-[global::ProtoBuf.ProtoContract()]
-public record GenerateMigrationResponse : global::System.IEquatable<GenerateMigrationResponse>
+[ProtoContract]
+public record GenerateMigrationResponse
 {
-    [global::ProtoBuf.ProtoMember(1)]
+    [ProtoMember(1)]
     public required bool IsSuccess { get; init; }
 
-    [global::ProtoBuf.ProtoMember(2)]
+    [ProtoMember(2)]
     public required string Message { get; init; }
 
-    [global::ProtoBuf.ProtoMember(3)]
+    [ProtoMember(3)]
     public string? MigrationId { get; init; }
 
-    [global::ProtoBuf.ProtoMember(4)]
-    public Settings.Server.Grpc.Management.Contracts.Models.MigrationDto? Migration { get; init; }
+    [ProtoMember(4)]
+    public MigrationDto? Migration { get; init; }
 
     /// <summary>
     /// Protobuf sends an empty list as no field at all. The initializer makes such a message read
     /// back as an empty list rather than null.
     /// </summary>
-    [global::ProtoBuf.ProtoMember(5)]
-    public global::System.Collections.Generic.List<string> Suggestions { get; init; } = new();
-
+    [ProtoMember(5)]
+    public List<string> Suggestions { get; init; } = new();
 }
-[global::ProtoBuf.ProtoContract()]
-public record GetFeatureRequest : global::System.IEquatable<GetFeatureRequest>
+
+[ProtoContract]
+public record GetFeatureRequest
 {
-    [global::ProtoBuf.ProtoMember(1)]
+    [ProtoMember(1)]
     public required string Environment { get; init; }
 
-    [global::ProtoBuf.ProtoMember(2)]
+    [ProtoMember(2)]
     public required string FeatureName { get; init; }
 
     /// <summary>
     /// Nullable so that an absent version stays null instead of reading back as 0. An explicit 0 is
     /// still sent.
     /// </summary>
-    [global::ProtoBuf.ProtoMember(3)]
+    [ProtoMember(3)]
     public int? Version { get; init; }
-
 }
-[global::ProtoBuf.ProtoContract()]
-public record GetFeatureResponse : global::System.IEquatable<GetFeatureResponse>
+
+[ProtoContract]
+public record GetFeatureResponse
 {
-    [global::ProtoBuf.ProtoMember(1)]
+    [ProtoMember(1)]
     public required bool IsSuccess { get; init; }
 
-    [global::ProtoBuf.ProtoMember(2)]
+    [ProtoMember(2)]
     public required string Message { get; init; }
 
-    [global::ProtoBuf.ProtoMember(3)]
+    [ProtoMember(3)]
     public FeatureInfoDto? Feature { get; init; }
-
 }
-[global::ProtoBuf.ProtoContract()]
-public record GetFeaturesRequest : global::System.IEquatable<GetFeaturesRequest>
+
+[ProtoContract]
+public record GetFeaturesRequest
 {
-    [global::ProtoBuf.ProtoMember(1)]
+    [ProtoMember(1)]
     public required string Environment { get; init; }
-
 }
-[global::ProtoBuf.ProtoContract()]
-public record GetFeaturesResponse : global::System.IEquatable<GetFeaturesResponse>
+
+[ProtoContract]
+public record GetFeaturesResponse
 {
-    [global::ProtoBuf.ProtoMember(1)]
+    [ProtoMember(1)]
     public required bool IsSuccess { get; init; }
 
-    [global::ProtoBuf.ProtoMember(2)]
+    [ProtoMember(2)]
     public required string Message { get; init; }
 
     /// <summary>
     /// As with Suggestions, a response with no features reads back as an empty list.
     /// </summary>
-    [global::ProtoBuf.ProtoMember(3)]
-    public global::System.Collections.Generic.List<Settings.Server.Grpc.Management.Contracts.Models.FeatureInfoDto> Features { get; init; } = new();
-
+    [ProtoMember(3)]
+    public List<FeatureInfoDto> Features { get; init; } = new();
 }
-[global::ProtoBuf.ProtoContract()]
-public record MigrationDto : global::System.IEquatable<MigrationDto>
+
+[ProtoContract]
+public record MigrationDto
 {
     /// <summary>
     /// The `required` modifier binds only code that builds these objects. A decoded message missing
     /// a field leaves it at its default.
     /// </summary>
-    [global::ProtoBuf.ProtoMember(1)]
+    [ProtoMember(1)]
     public required string MigrationId { get; init; }
 
-    [global::ProtoBuf.ProtoMember(2)]
-    public required global::System.Collections.Generic.List<Settings.Server.Grpc.Management.Contracts.Models.MigrationOperationDto> UpOperations { get; init; }
+    [ProtoMember(2)]
+    public required List<MigrationOperationDto> UpOperations { get; init; }
 
-    [global::ProtoBuf.ProtoMember(3)]
-    public required global::System.Collections.Generic.List<Settings.Server.Grpc.Management.Contracts.Models.MigrationOperationDto> DownOperations { get; init; }
-
+    [ProtoMember(3)]
+    public required List<MigrationOperationDto> DownOperations { get; init; }
 }
-[global::ProtoBuf.ProtoContract()]
-public record MigrationOperationDto : global::System.IEquatable<MigrationOperationDto>
+
+[ProtoContract]
+public record MigrationOperationDto
 {
-    [global::ProtoBuf.ProtoMember(1)]
+    [ProtoMember(1)]
     public required string Type { get; init; }
 
-    [global::ProtoBuf.ProtoMember(2)]
+    [ProtoMember(2)]
     public required string FieldName { get; init; }
 
-    [global::ProtoBuf.ProtoMember(3)]
+    [ProtoMember(3)]
     public string? NewFieldName { get; init; }
 
-    [global::ProtoBuf.ProtoMember(4)]
-    public Settings.Server.Grpc.Management.Contracts.Models.DefaultValueDto? DefaultValue { get; init; }
+    [ProtoMember(4)]
+    public DefaultValueDto? DefaultValue { get; init; }
 
-    [global::ProtoBuf.ProtoMember(5)]
+    [ProtoMember(5)]
     public string? FieldDescription { get; init; }
 
-    [global::ProtoBuf.ProtoMember(6)]
+    [ProtoMember(6)]
     public string? FieldType { get; init; }
 
-    [global::ProtoBuf.ProtoMember(7)]
+    [ProtoMember(7)]
     public string? Format { get; init; }
 
-    [global::ProtoBuf.ProtoMember(8)]
-    public global::System.Collections.Generic.List<string>? EnumValues { get; init; }
-
+    [ProtoMember(8)]
+    public List<string>? EnumValues { get; init; }
 }

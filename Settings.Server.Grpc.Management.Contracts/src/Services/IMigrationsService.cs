@@ -2,15 +2,14 @@ using ProtoBuf.Grpc.Configuration;
 using System.Threading.Tasks;
 using Settings.Server.Grpc.Management.Contracts.Models;
 
-namespace Settings.Server.Grpc.Management.Contracts.Services
+namespace Settings.Server.Grpc.Management.Contracts.Services;
+
+/// <summary>
+/// The attribute exposes this interface as a gRPC service; its name and method names form the
+/// call route shared by client and server.
+/// </summary>
+[Service]
+public interface IMigrationsService
 {
-  /// <summary>
-  /// The attribute exposes this interface as a gRPC service; its name and method names form the
-  /// call route shared by client and server.
-  /// </summary>
-  [Service]
-  public interface IMigrationsService
-  {
-    System.Threading.Tasks.Task<Settings.Server.Grpc.Management.Contracts.Models.GenerateMigrationResponse> GenerateMigrationAsync(Settings.Server.Grpc.Management.Contracts.Models.GenerateMigrationRequest request);
-  }
+    Task<GenerateMigrationResponse> GenerateMigrationAsync(GenerateMigrationRequest request);
 }

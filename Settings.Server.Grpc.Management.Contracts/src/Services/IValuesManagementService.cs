@@ -2,15 +2,14 @@ using ProtoBuf.Grpc.Configuration;
 using System.Threading.Tasks;
 using Settings.Server.Grpc.Management.Contracts.Models;
 
-namespace Settings.Server.Grpc.Management.Contracts.Services
+namespace Settings.Server.Grpc.Management.Contracts.Services;
+
+/// <summary>
+/// Client and server must share this contract; renaming the interface or method changes the gRPC
+/// route and breaks existing callers.
+/// </summary>
+[Service]
+public interface IValuesManagementService
 {
-  /// <summary>
-  /// Client and server must share this contract; renaming the interface or method changes the gRPC
-  /// route and breaks existing callers.
-  /// </summary>
-  [Service]
-  public interface IValuesManagementService
-  {
-    System.Threading.Tasks.Task<Settings.Server.Grpc.Management.Contracts.Models.UpdateValueResponse> UpdateValueAsync(Settings.Server.Grpc.Management.Contracts.Models.UpdateValueRequest request);
-  }
+    Task<UpdateValueResponse> UpdateValueAsync(UpdateValueRequest request);
 }
