@@ -132,9 +132,9 @@ public class CodeGenerator : ICodeGenerator
             foreach (var kvp in generatedEnums)
             {
                 var enumCode = _enumGenerator.Generate(kvp.Key, kvp.Value.Values, options.Namespace + ".Enums");
-                var modelFileName = $"{kvp.Key}.cs";
-                await File.WriteAllTextAsync(Path.Combine(enumsDir, modelFileName), enumCode);
-                generatedFiles.Add($"Enums/{modelFileName}");
+                var enumFileName = $"{kvp.Key}.cs";
+                await File.WriteAllTextAsync(Path.Combine(enumsDir, enumFileName), enumCode);
+                generatedFiles.Add($"Enums/{enumFileName}");
             }
 
             // Generate JSON context file

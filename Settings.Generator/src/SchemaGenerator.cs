@@ -123,11 +123,11 @@ public class SchemaGenerator : ISchemaGenerator
                 // Runs after every schema is processed, because the enum set is only complete once
                 // all features have registered theirs.
                 var enumCode = _enumGenerator.Generate(enumDef.Key, enumDef.Value.values, $"{options.Namespace}.Enums");
-                var modelFileName = $"{enumDef.Key}.cs";
-                var modelPath = Path.Combine(enumsDir, modelFileName);
+                var enumFileName = $"{enumDef.Key}.cs";
+                var enumPath = Path.Combine(enumsDir, enumFileName);
 
-                await File.WriteAllTextAsync(modelPath, enumCode);
-                generatedFiles.Add($"Enums/{modelFileName}");
+                await File.WriteAllTextAsync(enumPath, enumCode);
+                generatedFiles.Add($"Enums/{enumFileName}");
             }
 
             // Generate SettingsJsonContext for optimal JSON serialization performance
