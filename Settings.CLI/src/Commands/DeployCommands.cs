@@ -265,11 +265,11 @@ public static class DeployCommands
         // operation field must be added to both the Up and the Down mapping or it is silently
         // dropped.
         var contractsMigrations = migrations.Select(m =>
-            new Server.Grpc.Management.Contracts.Models.MigrationDto
+            new MigrationDto
             {
                 MigrationId = m.MigrationId,
                 UpOperations = m.UpOperations.Select(op =>
-                    new Server.Grpc.Management.Contracts.Models.MigrationOperationDto
+                    new MigrationOperationDto
                     {
                         Type = op.Type,
                         FieldName = op.FieldName,
@@ -281,7 +281,7 @@ public static class DeployCommands
                         EnumValues = op.EnumValues
                     }).ToList(),
                 DownOperations = m.DownOperations.Select(op =>
-                    new Server.Grpc.Management.Contracts.Models.MigrationOperationDto
+                    new MigrationOperationDto
                     {
                         Type = op.Type,
                         FieldName = op.FieldName,
@@ -294,7 +294,7 @@ public static class DeployCommands
                     }).ToList()
             }).ToList();
 
-        var feature = new Server.Grpc.Management.Contracts.Models.FeatureRegistrationDto
+        var feature = new FeatureRegistrationDto
         {
             FeatureName = featureName,
             JsonSchema = schemaContent,
@@ -361,9 +361,9 @@ public static class DeployCommands
     }
 
     private static void PrintSchemaValidationError(string error)
-{
-    Console.WriteLine($"ERROR: Schema validation failed: {error}");
-}
+    {
+        Console.WriteLine($"ERROR: Schema validation failed: {error}");
+    }
 
     private static void PrintMigrationsInfo(MigrationsLoadResult result)
     {

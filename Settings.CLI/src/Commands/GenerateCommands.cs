@@ -1,7 +1,6 @@
 using System.CommandLine;
 using System.Text.Json;
 using Settings.Generator;
-using SchemaDownloader = Settings.Generator.SchemaDownloader;
 
 namespace Settings.CLI.Commands;
 
@@ -125,7 +124,7 @@ public static class GenerateCommands
             Console.WriteLine();
 
             var schemaDownloader = new SchemaDownloader();
-            var schemaGenerator = new Settings.Generator.SchemaGenerator();
+            var schemaGenerator = new SchemaGenerator();
             var packageGenerator = new PackageGeneratorService(schemaDownloader, schemaGenerator);
 
             var options = new GenerationOptions
@@ -212,7 +211,7 @@ public static class GenerateCommands
             Console.WriteLine();
 
             var schemaDownloader = new SchemaDownloader();
-            var schemaGenerator = new Settings.Generator.SchemaGenerator();
+            var schemaGenerator = new SchemaGenerator();
             var packageGenerator = new PackageGeneratorService(schemaDownloader, schemaGenerator);
 
             // When GlobalOptions is absent, the defaults of a fresh GlobalOptions supply output
